@@ -1,0 +1,8 @@
+namespace ProjetPLIM.Services.Interfaces
+{
+    public interface IAudioCaptureStream
+    {
+        void Start();
+        void Stop();
+    }
+}

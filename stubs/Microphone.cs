@@ -1,0 +1,33 @@
+// Stand-in for the phone's microphone, the device alone: it hears the raw bytes of the file that
+// the environment variable MICROPHONE names (8-bit mono at 8000 Hz), over and over. An empty file
+// hears nothing; unset, there is no microphone.
+using System;
+using System.IO;
+using ProjetPLIM.CoreAudio.Common;
+
+namespace Windows.Media.Devices
+{
+    public class Microphone
+    {
+        private byte[] m_sound;
+        private int m_position;
+
+        public WaveFormat Format { get; } = new WaveFormat(8000, 8, 1);
+
+        public static Microphone GetDefault()
+        {
+            string path = Environment.GetEnvironmentVariable("MICROPHONE");
+            return path == null ? null : new Microphone { m_sound = File.ReadAllBytes(path) };
+        }
+
+        // Fills the buffer with what is heard next and returns how many bytes that is.
+        public int Read(byte[] buffer)
+        {
+            for (int i = 0; i < buffer.Length && this.m_sound.Length > 0; i++)
+            {
+                buffer[i] = this.m_sound[this.m_position++ % this.m_sound.Length];
+            }
+            return this.m_sound.Length == 0 ? 0 : buffer.Length;
+        }
+    }
+}
