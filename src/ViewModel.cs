@@ -130,9 +130,7 @@ namespace ProjetPLIM_FuckItAll
             // Stays disabled for the whole reading (the wait plus 5 s of recording), so a second
             // press cannot overlap it.
             sender.IsEnabled = false;
-            // The cast truncates before multiplying: 1.7 becomes 1 s, or 1000 ms, and values below
-            // 1 give no wait.
-            await Task.Delay((int)this.TimeBeforeReadingData * 1000);
+            await Task.Delay((int)(this.TimeBeforeReadingData * 1000));
             await this.ReadFromMicrophone();
             double audioLevel = this.ComputeAverage();
             double lightLevel = this.m_ls.GetCurrentReading().IlluminanceInLux;
@@ -166,10 +164,12 @@ namespace ProjetPLIM_FuckItAll
             int res = KMeansHandler.GetLastReading();
             this.ClusteringData = KMeansHandler.GetReadings();
             this.OnPropertyChanged("ClusteringData", Windows.UI.Core.CoreWindow.GetForCurrentThread().Dispatcher);
-            // Indexed by cluster number, so res must be 0 or 1.
+            // Indexed by mode, which the mapping that labelling fixed gives for the cluster.
             string[] modeStrings = new string[] {"silent", "loud"};
-            ShowModeToast(modeStrings[res]);
-            this.CurrentModeString = modeStrings[res];
+            int mode = Array.IndexOf(this.m_clustersForMode, res);
+            ShowModeToast(modeStrings[mode]);
+            this.CurrentModeString = modeStrings[mode];
+            this.OnPropertyChanged("CurrentModeString", Windows.UI.Core.CoreWindow.GetForCurrentThread().Dispatcher);
         }
 
         private void ShowModeToast(string mode)
