@@ -21,13 +21,12 @@ namespace ProjetPLIM.Example
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                double seconds = 0;
-                switch (string.Join(" ", words))
+                string command = line.Trim();
+                switch (command)
                 {
                     case "refresh on": viewModel.RefreshData = true; break;
                     case "refresh off": viewModel.RefreshData = false; break;
-                    case var _ when words.Length == 2 && words[0] == "wait" && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds):
+                    case var _ when command.StartsWith("wait ") && double.TryParse(command.Substring(5), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds):
                         viewModel.TimeBeforeReadingData = seconds;
                         break;
                     case "silent": viewModel.SetSilent(silentButton, new RoutedEventArgs()); break;

@@ -1,6 +1,4 @@
-// Stand-in for the phone's microphone, the device alone: it hears the raw bytes of the file that
-// the environment variable MICROPHONE names (8-bit mono at 8000 Hz), over and over. An empty file
-// hears nothing; unset, there is no microphone.
+// Stand-in for the phone's microphone: it hears the bytes of the file MICROPHONE names, over and over.
 using System;
 using System.IO;
 using ProjetPLIM.CoreAudio.Common;

@@ -1,6 +1,4 @@
-// Stand-in for the phone's Windows.Devices.Sensors: each sensor reads its value, in the invariant
-// culture, from the text file that an environment variable names (ACCELEROMETER: Z acceleration
-// in g; LIGHT_SENSOR: lux), afresh at every reading. Unset, the phone has no such sensor.
+// Stand-in for the phone's sensors: each reads the text file that its variable names, afresh.
 using System;
 using System.Globalization;
 using System.IO;

@@ -4,10 +4,7 @@ using System.Linq;
 
 namespace AppWPClustering
 {
-    /// <summary>
-    /// Keeps every reading as (accelerometer, audio, light) and splits them all into two clusters,
-    /// 0 and 1, with k-means each time one is added.
-    /// </summary>
+    // Splits all readings into clusters 0 and 1 with k-means each time one is added.
     public static class KMeansHandler
     {
         // Readings come from the UI and from pool threads alike.
