@@ -21,11 +21,15 @@ namespace Windows.Media.Devices
         // Fills the buffer with what is heard next and returns how many bytes that is.
         public int Read(byte[] buffer)
         {
-            for (int i = 0; i < buffer.Length && this.m_sound.Length > 0; i++)
+            if (this.m_sound.Length == 0)
+            {
+                return 0;
+            }
+            for (int i = 0; i < buffer.Length; i++)
             {
                 buffer[i] = this.m_sound[this.m_position++ % this.m_sound.Length];
             }
-            return this.m_sound.Length == 0 ? 0 : buffer.Length;
+            return buffer.Length;
         }
     }
 }

@@ -5,10 +5,18 @@ using System.IO;
 
 namespace Windows.Devices.Sensors
 {
-    public class Accelerometer
+    public class FileSensor
     {
-        private string m_path;
+        internal string m_path;
 
+        internal double Read()
+        {
+            return double.Parse(File.ReadAllText(this.m_path), CultureInfo.InvariantCulture);
+        }
+    }
+
+    public class Accelerometer : FileSensor
+    {
         public static Accelerometer GetDefault()
         {
             string path = Environment.GetEnvironmentVariable("ACCELEROMETER");
@@ -17,7 +25,7 @@ namespace Windows.Devices.Sensors
 
         public AccelerometerReading GetCurrentReading()
         {
-            return new AccelerometerReading { AccelerationZ = LightSensor.Read(this.m_path) };
+            return new AccelerometerReading { AccelerationZ = this.Read() };
         }
     }
 
@@ -26,10 +34,8 @@ namespace Windows.Devices.Sensors
         public double AccelerationZ { get; internal set; }
     }
 
-    public class LightSensor
+    public class LightSensor : FileSensor
     {
-        private string m_path;
-
         public static LightSensor GetDefault()
         {
             string path = Environment.GetEnvironmentVariable("LIGHT_SENSOR");
@@ -38,12 +44,7 @@ namespace Windows.Devices.Sensors
 
         public LightSensorReading GetCurrentReading()
         {
-            return new LightSensorReading { IlluminanceInLux = (float)Read(this.m_path) };
-        }
-
-        internal static double Read(string path)
-        {
-            return double.Parse(File.ReadAllText(path), CultureInfo.InvariantCulture);
+            return new LightSensorReading { IlluminanceInLux = (float)this.Read() };
         }
     }
 
