@@ -1,5 +1,4 @@
-// Plays the phone's part: the page that shows the view model's bindings and passes on its
-// controls, typed one command a line, and the trigger of the background run.
+// Plays the phone's part: the page's bindings and controls, and the background run's trigger.
 using System;
 using System.Globalization;
 using System.Threading.Tasks;

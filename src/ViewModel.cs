@@ -40,6 +40,8 @@ namespace ProjetPLIM_FuckItAll
         private IAudioCaptureStream m_audioCaptureStream;
         private BlockingCollection<AudioBufferCapturedEventArgs> m_recordedAudioBuffer;
         private int[] m_clustersForMode;
+        // One recording at a time, held until ComputeAverage has read it, as all share the fields.
+        private readonly SemaphoreSlim m_recording = new SemaphoreSlim(1);
 
         /// <summary>
         /// Handlers are raised on the given dispatcher because bindings must be updated on the UI
@@ -130,28 +132,34 @@ namespace ProjetPLIM_FuckItAll
             // Stays disabled for the whole reading (the wait plus 5 s of recording), so a second
             // press cannot overlap it.
             sender.IsEnabled = false;
-            await Task.Delay((int)(this.TimeBeforeReadingData * 1000));
-            await this.ReadFromMicrophone();
-            double audioLevel = this.ComputeAverage();
-            double lightLevel = this.m_ls.GetCurrentReading().IlluminanceInLux;
-            double accLevel = this.m_acc.GetCurrentReading().AccelerationZ;
-            KMeansHandler.AddData(accLevel, audioLevel, lightLevel);
-            // Clustering results are only read back once at least two readings exist.
-            if(KMeansHandler.GetReadingCount() >= 2)
+            try
             {
-                if(this.m_clustersForMode == null)
+                await Task.Delay((int)(this.TimeBeforeReadingData * 1000));
+                await this.ReadFromMicrophone();
+                double audioLevel = this.ComputeAverage();
+                double lightLevel = this.m_ls.GetCurrentReading().IlluminanceInLux;
+                double accLevel = this.m_acc.GetCurrentReading().AccelerationZ;
+                KMeansHandler.AddData(accLevel, audioLevel, lightLevel);
+                // Clustering results are only read back once at least two readings exist.
+                if(KMeansHandler.GetReadingCount() >= 2)
                 {
-                    this.m_clustersForMode = new int[2];
-                    // The first labelled reading fixes the mapping: its cluster becomes the
-                    // pressed mode. The other mode gets 1 minus that cluster, which only holds
-                    // while there are exactly two clusters, 0 and 1.
-                    this.m_clustersForMode[mode] = KMeansHandler.GetLastReading();
-                    this.m_clustersForMode[1 - mode] = 1 - KMeansHandler.GetLastReading();
+                    if(this.m_clustersForMode == null)
+                    {
+                        this.m_clustersForMode = new int[2];
+                        // The first labelled reading fixes the mapping: its cluster becomes the
+                        // pressed mode. The other mode gets 1 minus that cluster, which only holds
+                        // while there are exactly two clusters, 0 and 1.
+                        this.m_clustersForMode[mode] = KMeansHandler.GetLastReading();
+                        this.m_clustersForMode[1 - mode] = 1 - KMeansHandler.GetLastReading();
+                    }
+                    this.ClusteringData = KMeansHandler.GetReadings();
+                    this.OnPropertyChanged("ClusteringData", dispatcher);
                 }
-                this.ClusteringData = KMeansHandler.GetReadings();
-                this.OnPropertyChanged("ClusteringData", dispatcher);
             }
-            sender.IsEnabled = true;
+            finally
+            {
+                sender.IsEnabled = true;
+            }
         }
 
         public async Task RunBGTask()
@@ -164,7 +172,7 @@ namespace ProjetPLIM_FuckItAll
             int res = KMeansHandler.GetLastReading();
             this.ClusteringData = KMeansHandler.GetReadings();
             this.OnPropertyChanged("ClusteringData", Windows.UI.Core.CoreWindow.GetForCurrentThread().Dispatcher);
-            // Indexed by mode, which the mapping that labelling fixed gives for the cluster.
+            // Indexed by mode, not by cluster.
             string[] modeStrings = new string[] {"silent", "loud"};
             int mode = Array.IndexOf(this.m_clustersForMode, res);
             ShowModeToast(modeStrings[mode]);
@@ -235,7 +243,16 @@ namespace ProjetPLIM_FuckItAll
 
         private async Task ReadFromMicrophone()
         {
-            this.StartRecording();
+            await this.m_recording.WaitAsync();
+            try
+            {
+                this.StartRecording();
+            }
+            catch
+            {
+                this.m_recording.Release();
+                throw;
+            }
             await Task.Delay(5000);
             this.StopRecording();
         }
@@ -272,6 +289,7 @@ namespace ProjetPLIM_FuckItAll
 				avgAmp += currentSum / currentAudioBuffer.BytesRecorded;
                 count++;
             }
+            this.m_recording.Release();
             if (count == 0)
                 return 0;
             avgAmp /= count;

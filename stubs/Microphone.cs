@@ -18,7 +18,6 @@ namespace Windows.Media.Devices
             return path == null ? null : new Microphone { m_sound = File.ReadAllBytes(path) };
         }
 
-        // Fills the buffer with what is heard next and returns how many bytes that is.
         public int Read(byte[] buffer)
         {
             if (this.m_sound.Length == 0)

@@ -11,7 +11,7 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Xunit;
 
-// The phone's files and the readings are process-wide; all on the demo data's scale.
+// The phone's files and the readings are process-wide.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ProjetPLIM.Tests
@@ -43,12 +43,14 @@ namespace ProjetPLIM.Tests
         {
             ViewModel viewModel = this.Phone("0.9", new byte[] { 50, 70 }, "11");
             viewModel.TimeBeforeReadingData = 1.5;
+            viewModel.RefreshData = true;
             Button button = new Button();
             Stopwatch watch = Stopwatch.StartNew();
             viewModel.SetLoud(button, new RoutedEventArgs());
             Assert.False(button.IsEnabled);
             await Until(() => button.IsEnabled);
             Assert.True(watch.ElapsedMilliseconds >= 6500);
+            viewModel.RefreshData = false;
             this.m_changed.Clear();
             this.Phone("-0.9", new byte[] { 5, 15 }, "1");
             viewModel.SetSilent(button, new RoutedEventArgs());
