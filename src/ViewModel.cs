@@ -79,10 +79,10 @@ namespace ProjetPLIM_FuckItAll
             // Captured here, on the calling UI thread, because the loop body runs on a pool thread
             // where no window dispatcher is available.
             CoreDispatcher dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            // StartNew with an async lambda returns as soon as the first await is reached, so
-            // outerTask does not track the loop. The token only stops the start if it is already
+            // StartNew with an async lambda returns as soon as the first await is reached, so its
+            // task does not track the loop. The token only stops the start if it is already
             // cancelled.
-            Task outerTask = Task.Factory.StartNew(async () => {
+            Task.Factory.StartNew(async () => {
                 while (true)
                 {
                     await ReadFromMicrophone();
@@ -118,13 +118,13 @@ namespace ProjetPLIM_FuckItAll
             CoreDispatcher dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
             // Not awaited, so the click handler returns at once; DoReading re-enables the button
             // itself.
-            var tskawait = this.DoReading((X.Controls.Button)sender, 0, dispatcher);
+            _ = this.DoReading((X.Controls.Button)sender, 0, dispatcher);
         }
 
         public void SetLoud(object sender, X.RoutedEventArgs e)
         {
             CoreDispatcher dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            var tskawait = this.DoReading((X.Controls.Button)sender, 1, dispatcher);
+            _ = this.DoReading((X.Controls.Button)sender, 1, dispatcher);
         }
 
         public async Task DoReading(X.Controls.Button sender, int mode, CoreDispatcher dispatcher)
@@ -197,7 +197,7 @@ namespace ProjetPLIM_FuckItAll
         public void LoadDemoData()
         {
             CoreDispatcher dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            Task outerTask = Task.Factory.StartNew(() => {
+            Task.Factory.StartNew(() => {
                 double x = -0.9;
                 double y = 1;
                 double z = 10;
